@@ -164,7 +164,15 @@ namespace sellalin
 		internal static string sAutoLoginId = "";
 		internal static string sAutoLoginPwd = "";
 
+		internal static string sStartTime = "";
+		internal static string sExePath = "";
+		internal static string sFilesPath = "";
+		internal static string sOutputPath = "";
+
 		internal static bool bFPT = false;
+		internal static bool bLoginSuccess = false;
+		internal static bool bReconHdrReceived = false;
+		internal static string sReconUsecsNcxFo = "";
 		internal static string sLoginId = "";
 		internal static string sUserType = "";
 		internal static string sLoginBroker = "";
@@ -322,11 +330,11 @@ namespace sellalin
 		{
 			switch (sDDType)
 			{
-				case "NORMAL": return WrpCnnType.WRP_CNTP_NORMAL;
-				case "COMPRESS": return WrpCnnType.WRP_CNTP_COMPRESS;
-				case "SSL": return WrpCnnType.WRP_CNTP_SSL;
-				case "COMPSSL": return WrpCnnType.WRP_CNTP_COMPSSL;
-				default: return WrpCnnType.WRP_CNTP_NORMAL;
+				case "NORMAL": return WrpCnnType.NORMAL;
+				case "COMPRESS": return WrpCnnType.COMPRESS;
+				case "SSL": return WrpCnnType.SSL;
+				case "COMPSSL": return WrpCnnType.COMPSSL;
+				default: return WrpCnnType.NORMAL;
 			}
 		}
 

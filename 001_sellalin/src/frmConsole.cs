@@ -100,6 +100,7 @@ namespace sellalin
             Wrapper.WrapperStatusCB = Wrapper_StatusCB;
             EngREQ.StatusEvent += EngREQ_StatusEvent;
             EngORD.StatusEvent += EngORD_StatusEvent;
+            EngFIXC.StatusEvent += EngORD_StatusEvent;
             this.FormClosing += frmConsole_FormClosing;
             this.Resize += frmConsole_Resize;
             CGeneral.StatusEvent += CGeneral_StatusEvent;
@@ -111,6 +112,7 @@ namespace sellalin
             mnuCntxtClose.Click -= mnuCntxtClose_Click;
             EngREQ.StatusEvent -= EngREQ_StatusEvent;
             EngORD.StatusEvent -= EngORD_StatusEvent;
+            EngFIXC.StatusEvent -= EngORD_StatusEvent;
             Wrapper.CnnStatusCB = null;
             Wrapper.WrapperStatusCB = null;
             this.FormClosing -= frmConsole_FormClosing;
@@ -651,7 +653,7 @@ namespace sellalin
             
             switch (oWrpCnnState)
             {
-                case WrpCnnState.CONNECTED:
+                case WrpCnnState.OPENED:
                     sLogMsg = "[" + sAdminSocket + "]: " + sDDCnnState;
                     LogToRTB(sLogMsg, clrOutput);
                     CGeneral.LogToFile(sLogMsg);
@@ -676,7 +678,7 @@ namespace sellalin
                         }
                     }
                     break;
-                case WrpCnnState.CONN_FAILED:
+                case WrpCnnState.BROKEN:
                     // A failed or planned disconnect of the FIXC socket clears the recon header
                     // flag, as a new connection does before its MID recon.
                     if (sAdminSocket == EngFIXC.sAdmSock)
@@ -687,7 +689,7 @@ namespace sellalin
                     LogToRTB(sLogMsg, clrError);
                     CGeneral.LogToFile(sLogMsg);
                     break;
-                case WrpCnnState.PLANNED_DISCONN:
+                case WrpCnnState.CLOSED:
                     if (sAdminSocket == EngFIXC.sAdmSock)
                     {
                         CGeneral.bReconHdrReceived = false;

@@ -83,6 +83,16 @@ namespace OmneWrapDotNet
         /// Callback to handle DD connection status changes.
         /// </summary>
         public static CnnStatusHandler CnnStatusCB;
+
+        /// <summary>
+        /// The status types that the wrapper and its engines fire.
+        /// </summary>
+        public static class Status
+        {
+            public const string Info = "Info";
+            public const string Output = "Output";
+            public const string Error = "Error";
+        }
         #endregion
 
         #region Constructors
