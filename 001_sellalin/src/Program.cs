@@ -9,12 +9,13 @@ namespace sellalin
         /// The main entry point for the application.
         /// </summary>
         [STAThread]
-        static void Main()
+        static void Main(string[] args)
         {
             Application.EnableVisualStyles();
             // This must run before any window is created. After that it throws.
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new frmConsole());
+            // "sellalin.exe /dbpwd" opens only the DB credentials window.
+            Application.Run(new frmConsole { bDBPwd = Array.IndexOf(args, "/dbpwd") >= 0 });
         }
     }
 }

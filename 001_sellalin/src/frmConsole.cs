@@ -28,8 +28,9 @@ namespace sellalin
 
         #region "Sub-windows"...
 
-        // DB password operations...
+        // DB password operations (started as "sellalin.exe /dbpwd")...
         private frmDBPwd oFrmDBPwd;
+        internal bool bDBPwd;
 
         // Login window...
         private frmLogin oFrmLogin;
@@ -811,6 +812,15 @@ namespace sellalin
                 SetupLogFile();
                 LoadConfigVars();
 
+                // Only the DB credentials window; its handlers save, log and close the program.
+                if (bDBPwd)
+                {
+                    oFrmDBPwd = new frmDBPwd();
+                    oFrmDBPwd.StatusEvent += oFrmDBPwd_StatusEvent;
+                    oFrmDBPwd.Show(this);
+                    return;
+                }
+
                 this.Refresh();
 
                 // When ONE_FILE_PER_TRADE is Y, no shared output file is opened here.
@@ -849,8 +859,8 @@ namespace sellalin
                 oFrmLogin = new frmLogin();
                 oFrmLogin.StatusEvent += oFrmLogin_StatusEvent;
                 // The dialog is modal. The login form's OK or Cancelled event closes it, and
-                // execution then continues below. On failure oFrmLogin_CloseWindow has already
-                // called Close on this form.
+                // execution then continues below. On failure this form is closed here, once the
+                // dialog's loop has ended (closed inside it, Mono's message loop never ends).
                 oFrmLogin.ShowDialog(this);
 
                 // If already LOGGED_ON, start subscriptions and initiate recovery...
@@ -860,6 +870,10 @@ namespace sellalin
                     EngFIXC.PlaceSubscriptions();
 
                     this.ReconOption("OVERALL");
+                }
+                else
+                {
+                    this.Close();
                 }
             }
             catch (Exception excp)
@@ -1090,11 +1104,11 @@ namespace sellalin
             oFrmLogin.Close();
             oFrmLogin = null;
             CGeneral.LogToFile("Login window closing.");
-            // A failed or cancelled login closes the whole application.
+            // A failed or cancelled login closes the whole application (frmConsole_Shown closes
+            // it once the dialog has returned).
             if (!CGeneral.bLoginSuccess)
             {
                 MessageBox.Show("Application needs to close due to login failure." + Environment.NewLine + "Application will now terminate.", "Login Failed!", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                this.Close();
             }
         }
 
