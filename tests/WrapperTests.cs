@@ -1,0 +1,242 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using com.omnesys.omne.om;
+using OmneWrapDotNet;
+using Xunit;
+
+namespace sellalin.Tests
+{
+    /// <summary>
+    /// A page of the test, found by Wrapper as "sellalin.Tests.EchoPage".
+    /// </summary>
+    public class EchoPage
+    {
+        public void Notify(WrpMsg oReadMsg, string sAdminSocket, string sSrvc, WrpResponseMessage oResponseMessage)
+        {
+            oResponseMessage.SendMsg(GeneralTests.Msg(1, sAdminSocket + "/" + sSrvc + "/" + oReadMsg.MsgGetDataString(2, 0)));
+        }
+    }
+
+    public class Callbacks : IWrpRqCB, IWrpWatchCB
+    {
+        public readonly BlockingCollection<WrpRequest> qReplies = new BlockingCollection<WrpRequest>();
+        public readonly BlockingCollection<WrpMsg> qBcasts = new BlockingCollection<WrpMsg>();
+
+        public void Notify(WrpRequest oRq, WrpMsg oMsg, object oContext)
+        {
+            qReplies.Add(oRq);
+        }
+
+        public void Notify(WrpMsg oReadMsg, string sAdminSocket)
+        {
+            qBcasts.Add(oReadMsg);
+        }
+
+        public static T Next<T>(BlockingCollection<T> q)
+        {
+            T o;
+            Assert.True(q.TryTake(out o, 10000), "nothing arrived");
+            return o;
+        }
+    }
+
+    /// <summary>
+    /// The device stand-in on a free loopback port, with the wrapper initialised on it.
+    /// </summary>
+    public sealed class DeviceRun : IDisposable
+    {
+        internal Device.Server oServer;
+        public readonly string sAddr;
+        public readonly BlockingCollection<string> qLinkStates = new BlockingCollection<string>();
+
+        public DeviceRun()
+        {
+            oServer = NewServer("127.0.0.1:0");
+            sAddr = "127.0.0.1:" + oServer.Port;
+        }
+
+        internal static Device.Server NewServer(string sAddr)
+        {
+            string sBin = AppDomain.CurrentDomain.BaseDirectory;
+            Device.Server oServer = new Device.Server(sAddr, new Device.BackEnd(Path.Combine(sBin, "users.txt"), Path.Combine(sBin, "trades.txt")));
+            oServer.Start();
+            return oServer;
+        }
+
+        public void Restart()
+        {
+            oServer.Stop();
+            oServer = NewServer(sAddr);
+        }
+
+        public WrpEngine Engine(string sAdminSocket)
+        {
+            if (Wrapper.GetEngineSockNames() == null) {
+                Wrapper.Initialize("sellalin.Tests", sAddr, "", "", "", "", "", "", "tester", "", "", "", "", "");
+                Wrapper.CnnStatusCB = (s, o, t) => qLinkStates.Add(s + " " + o);
+            }
+            WrpEngine oEngine = Wrapper.CreateEngine("DD_TEST", sAdminSocket, WrpCnnType.NORMAL);
+            oEngine.Start();
+            Assert.Equal(sAdminSocket + " OPENED", Callbacks.Next(qLinkStates));
+            return oEngine;
+        }
+
+        public static WrpRequest Ask(WrpEngine oEngine, string sSrvc, params object[] oaPairs)
+        {
+            Callbacks oCB = new Callbacks();
+            WrpMsg oMsg = new WrpRequest(sSrvc).GetRqMsg();
+            for (int i = 0; i < oaPairs.Length; i += 2) {
+                oMsg.MsgAddDataString((int)oaPairs[i], (string)oaPairs[i + 1]);
+            }
+            oEngine.AddRq(oMsg, oCB, null);
+            return Callbacks.Next(oCB.qReplies);
+        }
+
+        public void Dispose()
+        {
+            Wrapper.Close();
+            Wrapper.CnnStatusCB = null;
+            oServer.Stop();
+        }
+    }
+
+    public class WrapperTests
+    {
+        [Fact]
+        public void InitializeAndEnginesReachTheDevice()
+        {
+            using (DeviceRun oRun = new DeviceRun()) {
+                WrpEngine oEngine = oRun.Engine("T__A");
+                Assert.Same(oEngine, Wrapper.GetEngine("T__A"));
+                Assert.Equal(new[] { "T__A" }, Wrapper.GetEngineSockNames());
+                Wrapper.CloseEngine("T__A");
+                Assert.Equal("T__A CLOSED", Callbacks.Next(oRun.qLinkStates));
+            }
+        }
+
+        [Fact]
+        public void RequestIsAnsweredByTheRegisteredPage()
+        {
+            using (DeviceRun oRun = new DeviceRun()) {
+                WrpEngine oServing = oRun.Engine("T__SRV");
+                WrpEngine oAsking = oRun.Engine("T__ASK");
+                oServing.RegisterSrvc("echo", "EchoPage", WrpRegRqRule.FORWARD_ALL);
+                DeviceRun.Ask(oServing, "sync");
+                WrpRequest oRq = DeviceRun.Ask(oAsking, "echo", 2, "hello");
+                Assert.Equal("echo", oRq.GetRequest());
+                Assert.Equal("", CGeneral.GetCodeMsgString(oRq.GetRp(0).GetRpCodeMsg()));
+                Assert.Equal("T__SRV/echo/hello", oRq.GetRp(0).GetRpMsgs()[0].MsgGetDataString(1, 0));
+
+                oServing.UnregisterSrvc("echo");
+                DeviceRun.Ask(oServing, "sync");
+                Assert.Equal("No service echo.", DeviceRun.Ask(oAsking, "echo").GetRp(0).GetRpCodeMsg().MsgGetDataString(32766, 0));
+            }
+        }
+
+        [Fact]
+        public void RequestForAnUnservedServiceGetsAnError()
+        {
+            using (DeviceRun oRun = new DeviceRun()) {
+                WrpRequest oRq = DeviceRun.Ask(oRun.Engine("T__A"), "no_such_service");
+                Assert.Equal("No service no_such_service.", CGeneral.GetCodeMsgString(oRq.GetRp(0).GetRpCodeMsg()));
+            }
+        }
+
+        [Fact]
+        public void BroadcastsReachTheMatchingWatchesOnly()
+        {
+            using (DeviceRun oRun = new DeviceRun()) {
+                WrpEngine oWatching = oRun.Engine("T__W");
+                WrpEngine oSending = oRun.Engine("T__S");
+                Callbacks oCB = new Callbacks();
+                oWatching.Subscribe(new List<int> { 12003, 64056 }, new List<string> { "B", "BRK9" }, oCB);
+                oWatching.Subscribe(new List<int> { 20008 }, new List<string> { "mark" }, oCB);
+                oSending.SendBcast(GeneralTests.Msg(12003, "S", 64056, "BRK9", 1, "other side"));
+                oSending.SendBcast(GeneralTests.Msg(64056, "BRK9", 12003, "B", 1, "match"));
+                Assert.Equal("match", Callbacks.Next(oCB.qBcasts).MsgGetDataString(1, 0));
+
+                oWatching.Unsubscribe(new List<int> { 12003, 64056 }, new List<string> { "B", "BRK9" });
+                oSending.SendBcast(GeneralTests.Msg(64056, "BRK9", 12003, "B", 1, "match"));
+                oSending.SendBcast(GeneralTests.Msg(20008, "mark"));
+                Assert.Equal("mark", Callbacks.Next(oCB.qBcasts).MsgGetDataString(20008, 0));
+
+                oWatching.RemoveAllWatches();
+                oSending.SendBcast(GeneralTests.Msg(20008, "mark"));
+                DeviceRun.Ask(oWatching, "sync");
+                Assert.Equal(0, oCB.qBcasts.Count);
+            }
+        }
+
+        [Fact]
+        public void DroppedLinkReportsBrokenThenOpensAndRegistersAgain()
+        {
+            using (DeviceRun oRun = new DeviceRun()) {
+                WrpEngine oServing = oRun.Engine("T__SRV");
+                oServing.RegisterSrvc("echo", "EchoPage", WrpRegRqRule.FORWARD_ALL);
+                oRun.Restart();
+                Assert.Equal("T__SRV BROKEN", Callbacks.Next(oRun.qLinkStates));
+                Assert.Throws<Exception>(() => DeviceRun.Ask(oServing, "echo"));
+                Assert.Equal("T__SRV OPENED", Callbacks.Next(oRun.qLinkStates));
+                Assert.Equal("T__SRV/echo/", DeviceRun.Ask(oServing, "echo").GetRp(0).GetRpMsgs()[0].MsgGetDataString(1, 0));
+            }
+        }
+    }
+
+    public class BackEndTests
+    {
+        private readonly Device.BackEnd oBackEnd = new Device.BackEnd(
+            Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "users.txt"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "trades.txt"));
+
+        private WrpRequest Answer(string sSrvc, List<WrpMsg> lstBcasts, params object[] oaPairs)
+        {
+            OMNM oCodeMsg = new OMNM();
+            List<OMNM> lstRpMsgs = new List<OMNM>();
+            List<OMNM> lstOut = new List<OMNM>();
+            Assert.True(oBackEnd.Answer(sSrvc, Wrapper.WrpMsgToOMNM(GeneralTests.Msg(oaPairs)) ?? new OMNM(), oCodeMsg, lstRpMsgs, lstOut));
+            lstOut.ForEach(o => lstBcasts.Add(Wrapper.OMNMToWrpMsg(o)));
+            return GeneralTests.Replied(Wrapper.OMNMToWrpMsg(oCodeMsg), lstRpMsgs.ConvertAll(Wrapper.OMNMToWrpMsg).ToArray());
+        }
+
+        private string Code(string sSrvc, params object[] oaPairs)
+        {
+            return CGeneral.GetCodeMsgString(Answer(sSrvc, new List<WrpMsg>(), oaPairs).GetRp(0).GetRpCodeMsg());
+        }
+
+        [Fact]
+        public void LoginChecksIdAndPassword()
+        {
+            Assert.Equal("", Code("om_login", 31003, "ADMIN1", 30004, "admin123"));
+            Assert.Equal("1001 ~ Invalid login id or password.", Code("om_login", 31003, "ADMIN1", 30004, "wrong"));
+            Assert.Equal("1001 ~ Invalid login id or password.", Code("om_login", 31003, "NOBODY", 30004, "admin123"));
+        }
+
+        [Fact]
+        public void TwoFactorUserIsAskedAndAnswersAreChecked()
+        {
+            WrpMsg oCodeMsg = Answer("om_login", new List<WrpMsg>(), 31003, "TWOFA1", 30004, "twofa123").GetRp(0).GetRpCodeMsg();
+            Assert.Equal(new[] { "1753", "Name of your first school?", "Your favourite colour?", "3", "7" }, new[] {
+                oCodeMsg.MsgGetDataString(32766, 0), oCodeMsg.MsgGetDataString(48104, 0), oCodeMsg.MsgGetDataString(48104, 1),
+                oCodeMsg.MsgGetDataString(53005, 0), oCodeMsg.MsgGetDataString(53005, 1) });
+            Assert.Equal("", Code("om_verify_answer_and_login", 31003, "TWOFA1", 43436, "3 hillside", 43436, "7 blue"));
+            Assert.StartsWith("1002", Code("om_verify_answer_and_login", 31003, "TWOFA1", 43436, "3 hillside", 43436, "7 red"));
+            Assert.StartsWith("1002", Code("om_verify_answer_and_login", 31003, "ADMIN1", 43436, "3 hillside", 43436, "7 blue"));
+        }
+
+        [Fact]
+        public void ReconSendsTheBrokersTradesAfterTheStamp()
+        {
+            List<WrpMsg> lstBcasts = new List<WrpMsg>();
+            Answer("start_trade_reconciliation_adapter_ncx_fo_BRK1", lstBcasts, 64027, "LOC1", 54026, "");
+            Assert.Equal(new[] { "recon header", "F1001", "F1002", "O1003", "O1004", "recon trailer" },
+                lstBcasts.ConvertAll(m => m.MsgGetDataString(20008, 0) + m.MsgGetDataString(10311, 0)));
+            Assert.Equal("BRK1", lstBcasts[0].MsgGetDataString(64056, 0));
+
+            lstBcasts.Clear();
+            Answer("start_trade_reconciliation_adapter_ncx_fo_BRK1", lstBcasts, 64027, "LOC1", 54026, "1000002");
+            Assert.Equal(new[] { "recon header", "O1003", "O1004", "recon trailer" },
+                lstBcasts.ConvertAll(m => m.MsgGetDataString(20008, 0) + m.MsgGetDataString(10311, 0)));
+        }
+    }
+}
