@@ -78,8 +78,12 @@ namespace sellalin.Tests
         public void Dispose()
         {
             if (oDriver != null && !oDriver.Ended(0)) {
-                oDriver.CloseMain();
-                oDriver.Ended(20000);
+                try { oDriver.CloseMain(); } catch { }
+                if (!oDriver.Ended(20000)) {
+                    // A program that does not end (a failed test) is left running: unloading its
+                    // domain would wait for it.
+                    oDomain = null;
+                }
             }
             if (oDomain != null) {
                 try { AppDomain.Unload(oDomain); } catch { }
