@@ -742,7 +742,9 @@ namespace sellalin
         private void frmConsole_FormClosing(object sender, FormClosingEventArgs e)
         {
             // Shutdown order: wrapper, output streams, handlers, then the log file last so that
-            // every earlier step can still be logged.
+            // every earlier step can still be logged. The tray icon goes first: left shown, Mono
+            // removes it at runtime shutdown and waits there on the ended message loop.
+            oNotifyIcon1.Visible = false;
             lblTerminatingMsg.Visible = true;
             LogToRTB("PLEASE WAIT while the application terminates (DO NOT FORCE CLOSE)...", clrInfo);
             CGeneral.LogToFile("Application terminating...");
