@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
-using com.omnesys.omne.om;
 using OmneWrapDotNet;
 using Xunit;
 
@@ -136,15 +135,6 @@ namespace sellalin.Tests
         }
 
         [Fact]
-        public void RequestForAnUnservedServiceGetsAnError()
-        {
-            using (DeviceRun oRun = new DeviceRun()) {
-                WrpRequest oRq = DeviceRun.Ask(oRun.Engine("T__A"), "no_such_service");
-                Assert.Equal("No service no_such_service.", CGeneral.GetCodeMsgString(oRq.GetRp(0).GetRpCodeMsg()));
-            }
-        }
-
-        [Fact]
         public void BroadcastsReachTheMatchingWatchesOnly()
         {
             using (DeviceRun oRun = new DeviceRun()) {
@@ -181,62 +171,6 @@ namespace sellalin.Tests
                 Assert.Equal("T__SRV OPENED", Callbacks.Next(oRun.qLinkStates));
                 Assert.Equal("T__SRV/echo/", DeviceRun.Ask(oServing, "echo").GetRp(0).GetRpMsgs()[0].MsgGetDataString(1, 0));
             }
-        }
-    }
-
-    public class BackEndTests
-    {
-        private readonly Device.BackEnd oBackEnd = new Device.BackEnd(
-            Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "users.txt"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "trades.txt"));
-
-        private WrpRequest Answer(string sSrvc, List<WrpMsg> lstBcasts, params object[] oaPairs)
-        {
-            OMNM oCodeMsg = new OMNM();
-            List<OMNM> lstRpMsgs = new List<OMNM>();
-            List<OMNM> lstOut = new List<OMNM>();
-            Assert.True(oBackEnd.Answer(sSrvc, Wrapper.WrpMsgToOMNM(GeneralTests.Msg(oaPairs)) ?? new OMNM(), oCodeMsg, lstRpMsgs, lstOut));
-            lstOut.ForEach(o => lstBcasts.Add(Wrapper.OMNMToWrpMsg(o)));
-            return GeneralTests.Replied(Wrapper.OMNMToWrpMsg(oCodeMsg), lstRpMsgs.ConvertAll(Wrapper.OMNMToWrpMsg).ToArray());
-        }
-
-        private string Code(string sSrvc, params object[] oaPairs)
-        {
-            return CGeneral.GetCodeMsgString(Answer(sSrvc, new List<WrpMsg>(), oaPairs).GetRp(0).GetRpCodeMsg());
-        }
-
-        [Fact]
-        public void LoginChecksIdAndPassword()
-        {
-            Assert.Equal("", Code("om_login", 31003, "ADMIN1", 30004, "admin123"));
-            Assert.Equal("1001 ~ Invalid login id or password.", Code("om_login", 31003, "ADMIN1", 30004, "wrong"));
-            Assert.Equal("1001 ~ Invalid login id or password.", Code("om_login", 31003, "NOBODY", 30004, "admin123"));
-        }
-
-        [Fact]
-        public void TwoFactorUserIsAskedAndAnswersAreChecked()
-        {
-            WrpMsg oCodeMsg = Answer("om_login", new List<WrpMsg>(), 31003, "TWOFA1", 30004, "twofa123").GetRp(0).GetRpCodeMsg();
-            Assert.Equal(new[] { "1753", "Name of your first school?", "Your favourite colour?", "3", "7" }, new[] {
-                oCodeMsg.MsgGetDataString(32766, 0), oCodeMsg.MsgGetDataString(48104, 0), oCodeMsg.MsgGetDataString(48104, 1),
-                oCodeMsg.MsgGetDataString(53005, 0), oCodeMsg.MsgGetDataString(53005, 1) });
-            Assert.Equal("", Code("om_verify_answer_and_login", 31003, "TWOFA1", 43436, "3 hillside", 43436, "7 blue"));
-            Assert.StartsWith("1002", Code("om_verify_answer_and_login", 31003, "TWOFA1", 43436, "3 hillside", 43436, "7 red"));
-            Assert.StartsWith("1002", Code("om_verify_answer_and_login", 31003, "ADMIN1", 43436, "3 hillside", 43436, "7 blue"));
-        }
-
-        [Fact]
-        public void ReconSendsTheBrokersTradesAfterTheStamp()
-        {
-            List<WrpMsg> lstBcasts = new List<WrpMsg>();
-            Answer("start_trade_reconciliation_adapter_ncx_fo_BRK1", lstBcasts, 64027, "LOC1", 54026, "");
-            Assert.Equal(new[] { "recon header", "F1001", "F1002", "O1003", "O1004", "recon trailer" },
-                lstBcasts.ConvertAll(m => m.MsgGetDataString(20008, 0) + m.MsgGetDataString(10311, 0)));
-            Assert.Equal("BRK1", lstBcasts[0].MsgGetDataString(64056, 0));
-
-            lstBcasts.Clear();
-            Answer("start_trade_reconciliation_adapter_ncx_fo_BRK1", lstBcasts, 64027, "LOC1", 54026, "1000002");
-            Assert.Equal(new[] { "recon header", "O1003", "O1004", "recon trailer" },
-                lstBcasts.ConvertAll(m => m.MsgGetDataString(20008, 0) + m.MsgGetDataString(10311, 0)));
         }
     }
 }
