@@ -179,6 +179,15 @@ namespace sellalin.Tests
             OnForm("frmConsole", f => { f.Hide(); return 0; });
         }
 
+        /// <summary>
+        /// Reports the FIXC link opened, as the wrapper does after a reconnect, the given number
+        /// of times at once on the UI thread.
+        /// </summary>
+        public void ReportFIXCOpened(int iTimes)
+        {
+            OnForm("frmConsole", f => { for (int i = 0; i < iTimes; i++) OmneWrapDotNet.Wrapper.CnnStatusCB(EngFIXC.sAdmSock, OmneWrapDotNet.WrpCnnState.OPENED, "OPENED"); return 0; });
+        }
+
         public bool LoginSuccess()
         {
             return CGeneral.bLoginSuccess;

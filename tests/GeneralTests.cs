@@ -137,7 +137,7 @@ namespace sellalin.Tests
         {
             List<string> lstEvts = new List<string>();
             TrdReconAdptrNcxFoCB oCB = new TrdReconAdptrNcxFoCB();
-            oCB.CBEvent += (t, m) => lstEvts.Add(t + ":" + m);
+            oCB.CBEvent += (c, t, m) => lstEvts.Add(t + ":" + m);
             oCB.Notify(Replied(new WrpMsg()), null, null);
             oCB.Notify(Replied(Msg(32766, "No adapter")), null, null);
             Assert.Equal(new[] { "Output:[TrdReconAdptrNcxFoCB]: Request Sent", "Error:[TrdReconAdptrNcxFoCB]: No adapter" }, lstEvts);

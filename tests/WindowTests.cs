@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
 using Xunit;
 
 namespace sellalin.Tests
@@ -45,6 +47,10 @@ namespace sellalin.Tests
                 Assert.Contains("[TrdReconAdptrNcxFoCB]: Request Sent", sLog);
                 Assert.Contains("Ready.", sLog);
                 Assert.Equal(new[] { "F1001", "F1002", "O1003", "O1004" }, oApp.ReadShared(TradeFile(oRun)).Select(l => l.Split(',')[0]));
+
+                // Two reconnects before either MID recon has ended: each request's end is logged.
+                oApp.ReportFIXCOpened(2);
+                Assert.True(SpinWait.SpinUntil(() => Regex.Matches(oApp.Log(), @"NcxFoCB\]: Request Sent").Count == 3, 10000), oApp.Log());
 
                 oDevice.Restart();
                 oApp.WaitLog("[sellalin__FIXC]: BROKEN");

@@ -8,8 +8,8 @@ namespace sellalin
     /// </summary>
     public class TrdReconAdptrNcxFoCB : IWrpRqCB
     {
-        internal delegate void CBHandler(string sEvtType, string sEvtMsg);
-        internal event CBHandler CBEvent = delegate (string sEvtType, string sEvtMsg) { };
+        internal delegate void CBHandler(TrdReconAdptrNcxFoCB oCB, string sEvtType, string sEvtMsg);
+        internal event CBHandler CBEvent = delegate (TrdReconAdptrNcxFoCB oCB, string sEvtType, string sEvtMsg) { };
         /// <summary>
         /// The request is asynchronous, so success only means it was sent. Any code message is
         /// reported as "Error".
@@ -29,13 +29,13 @@ namespace sellalin
                     else
                     {
                         // It is Asynchronous request hence ignoring the the response of the notify.
-                        CBEvent.Invoke("Output", "[TrdReconAdptrNcxFoCB]: Request Sent");
+                        CBEvent.Invoke(this, "Output", "[TrdReconAdptrNcxFoCB]: Request Sent");
                     }
                 }
             }
             catch (Exception ex)
             {
-                CBEvent.Invoke("Error", "[TrdReconAdptrNcxFoCB]: " + ex.Message);
+                CBEvent.Invoke(this, "Error", "[TrdReconAdptrNcxFoCB]: " + ex.Message);
             }
         }
     }

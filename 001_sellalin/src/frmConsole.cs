@@ -66,7 +66,7 @@ namespace sellalin
         /// <summary>
         /// Used with Invoke to rerun the recon callback on the UI thread.
         /// </summary>
-        delegate void dgt_oRqTrdReconAdptrNcxFoCB_CBEvent(string sStatusType, string sStatusMsg);
+        delegate void dgt_oRqTrdReconAdptrNcxFoCB_CBEvent(TrdReconAdptrNcxFoCB oCB, string sStatusType, string sStatusMsg);
 
         #endregion
 
@@ -1114,30 +1114,31 @@ namespace sellalin
             }
         }
 
-        void oRqTrdReconAdptrNcxFoCB_CBEvent(string sEvtType, string sEvtMsg)
+        void oRqTrdReconAdptrNcxFoCB_CBEvent(TrdReconAdptrNcxFoCB oCB, string sEvtType, string sEvtMsg)
         {
             if (this.InvokeRequired)
             {
-                this.Invoke(new dgt_oRqTrdReconAdptrNcxFoCB_CBEvent(oRqTrdReconAdptrNcxFoCB_CBEvent), new object[] { sEvtType, sEvtMsg });
+                this.Invoke(new dgt_oRqTrdReconAdptrNcxFoCB_CBEvent(oRqTrdReconAdptrNcxFoCB_CBEvent), new object[] { oCB, sEvtType, sEvtMsg });
                 return;
             }
 
             switch (sEvtType)
             {
-                // Output and Error end the request: the handler is detached and the reference
-                // dropped. Only Output marks the window ready. Other types are progress messages
+                // Output and Error end the request: the handler is detached from the callback that
+                // ended, and the reference dropped unless a later request has replaced it. Only
+                // Output marks the window ready. Other types are progress messages
                 // and keep the subscription.
                 case "Output":
-                    this.oRqTrdReconAdptrNcxFoCB.CBEvent -= oRqTrdReconAdptrNcxFoCB_CBEvent;
-                    oRqTrdReconAdptrNcxFoCB = null;
+                    oCB.CBEvent -= oRqTrdReconAdptrNcxFoCB_CBEvent;
+                    if (oRqTrdReconAdptrNcxFoCB == oCB) oRqTrdReconAdptrNcxFoCB = null;
                     CGeneral.LogToFile(sEvtMsg);
                     LogToRTB(sEvtMsg, clrOutput);
                     this.Refresh();
                     this.FormReady();
                     break;
                 case "Error":
-                    this.oRqTrdReconAdptrNcxFoCB.CBEvent -= oRqTrdReconAdptrNcxFoCB_CBEvent;
-                    oRqTrdReconAdptrNcxFoCB = null;
+                    oCB.CBEvent -= oRqTrdReconAdptrNcxFoCB_CBEvent;
+                    if (oRqTrdReconAdptrNcxFoCB == oCB) oRqTrdReconAdptrNcxFoCB = null;
                     CGeneral.LogToFile(sEvtMsg);
                     LogToRTB(sEvtMsg, clrError);
                     this.Refresh();
