@@ -323,23 +323,25 @@ namespace OmneWrapDotNet
         }
 
         /// <summary>
-        /// Reads without the lock, so the copy can race with add or remove.
+        /// Copies the ids under the lock, so the copy cannot race with add or remove.
         /// </summary>
         internal static string[] GetRqIdList(string sAdminSocket)
         {
             try {
-                if (dctReqInfo == null) {
-                    return null;
+                lock (oLckDctRqInfo) {
+                    if (dctReqInfo == null) {
+                        return null;
+                    }
+                    if (!dctReqInfo.ContainsKey(sAdminSocket)) {
+                        return null;
+                    }
+                    if (dctReqInfo[sAdminSocket] == null) {
+                        return null;
+                    }
+                    string[] arr = new string[dctReqInfo[sAdminSocket].Keys.Count];
+                    dctReqInfo[sAdminSocket].Keys.CopyTo(arr, 0);
+                    return arr;
                 }
-                if (!dctReqInfo.ContainsKey(sAdminSocket)) {
-                    return null;
-                }
-                if (dctReqInfo[sAdminSocket] == null) {
-                    return null;
-                }
-                string[] arr = new string[dctReqInfo[sAdminSocket].Keys.Count];
-                dctReqInfo[sAdminSocket].Keys.CopyTo(arr, 0);
-                return arr;
             } catch {
                 return null;
             }
@@ -606,10 +608,10 @@ namespace OmneWrapDotNet
         public static void Close()
         {
             try {
-                // Keys are copied first because the loop removes entries; calling Close before any
-                // engine exists throws and is swallowed, skipping the rest.
-                string[] arr = new string[Wrapper.dctWrpEngine.Keys.Count];
-                Wrapper.dctWrpEngine.Keys.CopyTo(arr, 0);
+                // Keys are copied first because the loop removes entries; with no engine (none
+                // made yet, or a second Close) there is nothing to copy and the rest still runs.
+                string[] arr = new string[Wrapper.dctWrpEngine == null ? 0 : Wrapper.dctWrpEngine.Keys.Count];
+                if (arr.Length > 0) Wrapper.dctWrpEngine.Keys.CopyTo(arr, 0);
                 foreach (string sAdminSocket in arr) {
                     Wrapper.CloseEngine(sAdminSocket);
                     Wrapper.dctWrpEngine[sAdminSocket] = null;

@@ -305,9 +305,10 @@ namespace OmneWrapDotNet
                     sRqId = sAdmSock + "_" + iTick.ToString();
                     oWrpRqCB = new WrpRqCB(sRqId, sAdmSock, oRqCB, oContext);
                     // The callback is recorded before the request is sent, so a fast reply can
-                    // already find its entry.
+                    // already find its entry; a request that is not sent takes its entry back out.
                     Wrapper.AddRqInfo(sAdmSock, sRqId, oWrpRqCB);
-                    oEngine.addRq(oOMNM, oWrpRqCB, oContext);
+                    try { oEngine.addRq(oOMNM, oWrpRqCB, oContext); }
+                    catch { Wrapper.RemRqInfo(sAdmSock, sRqId); throw; }
                 }
             }
             catch (Exception ex)

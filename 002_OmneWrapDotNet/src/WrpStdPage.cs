@@ -37,10 +37,10 @@ namespace OmneWrapDotNet
                 return;
             }
             try {
-                // Exceptions from the page are swallowed, so a failing page leaves the response as
-                // written so far.
+                // An exception from the page is handed on to the engine, so the request ends with
+                // an error instead of the response as written so far.
                 mi.Invoke(o, new object[] {oWrpReadMsg, sDDAdminSock, sSrvcName, oResp});
-            } catch { }
+            } catch (System.Reflection.TargetInvocationException ex) { throw new Exception("[" + this.GetType().Name + ".OMrunPage]: " + ex.InnerException.Message); }
         }
     }
 } // end namespace
