@@ -119,7 +119,7 @@ namespace sellalin.Tests
         {
             List<string> lstEvts = new List<string>();
             GetUserInfoCB oCB = new GetUserInfoCB();
-            oCB.PERST_sCalledFrom = "frmLogin";
+            oCB.sCalledFrom = "frmLogin";
             oCB.CBEvent += (t, m) => lstEvts.Add(t + ":" + m);
             oCB.Notify(Replied(new WrpMsg(), Msg(54036, "ADMIN", 64056, "BRK7"), Msg(63001, "ncx_fo", 64027, "LOC7")), null, null);
             Assert.Equal(new[] { "OK:OK" }, lstEvts);

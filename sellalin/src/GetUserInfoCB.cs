@@ -13,7 +13,7 @@ namespace sellalin
     {
         internal delegate void CBHandler(string sEvtType, string sEvtMsg);
         internal event CBHandler CBEvent = delegate(string sEvtType, string sEvtMsg) { };
-        internal string PERST_sCalledFrom;
+        internal string sCalledFrom;
         public void Notify(WrpRequest oRq, WrpMsg oMsg, Object oContext)
         {
             int iRpMsgCount = 0;
@@ -33,7 +33,7 @@ namespace sellalin
                     {
                         // Fields are read only when the request came from "frmLogin". For any
                         // other caller no event is raised unless a code message throws.
-                        if (PERST_sCalledFrom == "frmLogin")
+                        if (sCalledFrom == "frmLogin")
                         {
                             // A message with no 63001 field carries the user type. The first one
                             // with a non-blank 54036 wins and later ones are skipped.

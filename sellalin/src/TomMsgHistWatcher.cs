@@ -256,9 +256,9 @@ namespace sellalin
             sMnmStrikePrice = (double.Parse(sMnmStrikePrice == "" ? "0" : sMnmStrikePrice) / CGeneral.dPDTrdNcxFo).ToString("#0.00");
             // The expiry must be a whole number. An empty or non-numeric value throws here, and no
             // record is written for that fill.
-            long llCurrTime = long.Parse(sMnmExpiryDate);
-            llCurrTime += 315513000; //'add constant
-            string sTemp = CGeneral.GetBOEDate(llCurrTime.ToString()).ToString("ddMMMyyyy");
+            long llExpirySecs = long.Parse(sMnmExpiryDate);
+            llExpirySecs += 315513000; //'add constant
+            string sFmtExpiryDate = CGeneral.GetBOEDate(llExpirySecs.ToString()).ToString("ddMMMyyyy");
             // Only instruments whose names start with "OPT" keep strike and option type. All
             // others get a single space in those columns, so the column count stays fixed.
             if (!sMnmInstrumentName.StartsWith("OPT"))
@@ -276,7 +276,7 @@ namespace sellalin
                 sMnmReportType + "," +
                 sMnmInstrumentName + "," + //2
                 sMnmSymbolName + "," +
-                sTemp + "," +
+                sFmtExpiryDate + "," +
                 sMnmStrikePrice + "," +
                 sMnmOptionType + "," +
                 sMnmTradingSymbol + "," +

@@ -118,11 +118,11 @@ namespace sellalin
         /// </summary>
         private void Show2FAQns(string[] saEvtMsg)
         {
-            //staEvtMsg[0] = Event Type [Ans2FA, OK, Exception]
-            //staEvtMsg[1] = Question 1,
-            //staEvtMsg[2] = Question 2,
-            //staEvtMsg[3] = answer index for question 1
-            //staEvtMsg[4] = answer index for question 2
+            //saEvtMsg[0] = Event Type [Ans2FA, OK, Exception]
+            //saEvtMsg[1] = Question 1,
+            //saEvtMsg[2] = Question 2,
+            //saEvtMsg[3] = answer index for question 1
+            //saEvtMsg[4] = answer index for question 2
             if (InvokeRequired)
             {
                 dgtShow2FAQns oDgtDelegate = new dgtShow2FAQns(Show2FAQns);
@@ -216,7 +216,7 @@ namespace sellalin
 
                 oGetUserInfoCB = new GetUserInfoCB();
                 // Set to the form's type name, here "frmLogin".
-                oGetUserInfoCB.PERST_sCalledFrom = GetType().Name;
+                oGetUserInfoCB.sCalledFrom = GetType().Name;
                 oGetUserInfoCB.CBEvent += oGetUserInfoCB_CBEvent;
 
                 string sReqAct = "om_get_user_info";
@@ -311,11 +311,11 @@ namespace sellalin
         /// </summary>
         private void oLoginCB_CBEvent(string[] saEvtMsg)
         {
-            //staEvtMsg[0] = Event Type [Ans2FA, OK, Exception]
-            //staEvtMsg[1] = Question 1 (or the failure message),
-            //staEvtMsg[2] = Question 2,
-            //staEvtMsg[3] = answer index for question 1
-            //staEvtMsg[4] = answer index for question 2
+            //saEvtMsg[0] = Event Type [Ans2FA, OK, Exception]
+            //saEvtMsg[1] = Question 1 (or the failure message),
+            //saEvtMsg[2] = Question 2,
+            //saEvtMsg[3] = answer index for question 1
+            //saEvtMsg[4] = answer index for question 2
             switch (saEvtMsg[0])
             {
                 case "Ans2FA":
