@@ -19,7 +19,7 @@ namespace sellalin
                 if (oRq.GetRpCount() > 0)
                 {
                     WrpMsg oRpCMsg = oRq.GetRp(0).GetRpCodeMsg();
-                    string sReturnCode = (oRpCMsg.MsgGetDataString(32766, 0) ?? "").Trim();
+                    string sReturnCode = (oRpCMsg.MsgGetDataString(CGeneral.MNM_RESPONSE_CODE, 0) ?? "").Trim();
                     string sRpCodeMessage = "";
                     // A blank return code means success. Any non-blank code is a challenge or an
                     // error.
