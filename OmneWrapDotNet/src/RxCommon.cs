@@ -47,8 +47,7 @@ namespace OmneWrapDotNet
         internal static object ObjToType(object oSource, Type oSpecificType)
         {
             System.Reflection.MethodInfo mi = typeof(RxCommon).GetMethod("Cast").MakeGenericMethod(new Type[] { oSpecificType });
-            object temp = mi.Invoke(null, new object[] { oSource });
-            return temp;
+            return mi.Invoke(null, new object[] { oSource });
         }
 
         /// <summary>
@@ -60,13 +59,11 @@ namespace OmneWrapDotNet
         /// <param name="oaParams"></param>
         internal static object CreateInstance(Type oType, Type[] argTypes, object[] oaParams)
         {
-            object temp;
             if (oType != null) {
                 System.Reflection.ConstructorInfo oCI = oType.GetConstructor(argTypes);
                 // Throws if no constructor matches argTypes, since GetConstructor then returns
                 // null.
-                temp = ObjToType(oCI.Invoke(oaParams), oType);
-                return temp;
+                return ObjToType(oCI.Invoke(oaParams), oType);
             }
             // Null only for a null type; every other failure throws.
             return null;

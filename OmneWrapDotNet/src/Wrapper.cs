@@ -570,7 +570,7 @@ namespace OmneWrapDotNet
                 if (!Wrapper.dctWrpEngine.ContainsKey(sAdminSocket)) {
                     return null;
                 }
-                return (WrpEngine) Wrapper.dctWrpEngine[sAdminSocket];
+                return Wrapper.dctWrpEngine[sAdminSocket];
             } catch (Exception ex) { throw new Exception("[GetEngine]: " + ex.Message); }
         }
 
@@ -595,7 +595,7 @@ namespace OmneWrapDotNet
         public static void CloseEngine(string sAdminSocket)
         {
             try {
-                WrpEngine oWrpEngine = (WrpEngine)Wrapper.dctWrpEngine[sAdminSocket];
+                WrpEngine oWrpEngine = Wrapper.dctWrpEngine[sAdminSocket];
                 oWrpEngine.Close();
                 // A new delegate from the same static method compares equal, so this detaches the
                 // one added in CreateEngine.

@@ -290,7 +290,6 @@ namespace OmneWrapDotNet
             DateTime dtTim;
             Int64 iTick;
             string sRqId;
-            string sExp;
             try
             {
                 // The lock and the 1 ms sleep make consecutive request ids differ: ticks are
@@ -313,8 +312,7 @@ namespace OmneWrapDotNet
             }
             catch (Exception ex)
             {
-                sExp = "[" + this.GetType().Name + ".AddRq]: " + ex.Message;
-                throw new Exception(sExp);
+                throw new Exception("[" + this.GetType().Name + ".AddRq]: " + ex.Message);
             }
         }
         /// <summary>

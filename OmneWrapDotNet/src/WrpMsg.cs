@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 
 namespace OmneWrapDotNet
@@ -80,8 +79,7 @@ namespace OmneWrapDotNet
                 }
                 // Zero for an absent key or an empty message, so callers can loop without null
                 // checks.
-                int iCount = this.dctData[iKey].Count<byte[]>();
-                return iCount;
+                return this.dctData[iKey].Count;
             } catch {
                 return 0;
             }
@@ -97,8 +95,7 @@ namespace OmneWrapDotNet
                     return null;
                 }
                 // An out-of-range index falls to the catch and yields null, same as a missing key.
-                byte[] baVal = this.dctData[iKey][iIndex];
-                return baVal;
+                return this.dctData[iKey][iIndex];
             } catch {
                 return null;
             }
@@ -118,8 +115,7 @@ namespace OmneWrapDotNet
                 if (baVal.Length == 0) {
                     return "";
                 }
-                string sVal = System.Text.Encoding.UTF8.GetString(baVal);
-                return sVal;
+                return System.Text.Encoding.UTF8.GetString(baVal);
             } catch {
                 return "";
             }

@@ -9,9 +9,7 @@ namespace sellalin {
 		{}
 
 		internal static bool cnfExists() {
-			string sConfigFileName = getConfigFileName();
-			bool bExists = File.Exists(sConfigFileName);
-			return bExists;
+			return File.Exists(getConfigFileName());
 		}
 
 		internal static void cnfCreate() {

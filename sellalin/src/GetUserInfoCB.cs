@@ -16,7 +16,6 @@ namespace sellalin
         internal string sCalledFrom;
         public void Notify(WrpRequest oRq, WrpMsg oMsg, Object oContext)
         {
-            int iRpMsgCount = 0;
             try
             {
                 if (oRq.GetRpCount() > 0)
@@ -28,7 +27,6 @@ namespace sellalin
                     }
                     bool bUserTypeReceived = false, bLoginLocationReceived = false;
                     List<WrpMsg> oRpMsgs = oRq.GetRp(0).GetRpMsgs();
-                    iRpMsgCount = oRpMsgs.Count;
                     foreach (WrpMsg oThisRpMsg in oRpMsgs)
                     {
                         // Fields are read only when the request came from "frmLogin". For any

@@ -16,7 +16,6 @@ namespace sellalin
         /// </summary>
         public void Notify(WrpRequest oRq, WrpMsg oMsg, Object oContext)
         {
-            int iRpMsgCount = 0;
             try
             {
                 int iRq = oRq.GetRpCount();
@@ -31,8 +30,6 @@ namespace sellalin
                     }
 
                     List<WrpMsg> oRpMsgs = oRq.GetRp(0).GetRpMsgs();
-
-                    iRpMsgCount = oRpMsgs.Count;
 
                     foreach (WrpMsg oThisRpMsg in oRpMsgs)
                     {

@@ -131,8 +131,6 @@ namespace sellalin
 
             try
             {
-                sFileName = "";
-
                 // The folder is looked up per segment key first, and the general output path is
                 // used if none is set. The folder must already exist, since it is never created
                 // here.

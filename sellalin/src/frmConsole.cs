@@ -370,7 +370,6 @@ namespace sellalin
             string sFullFileName;
             try
             {
-                sFullFileName = "";
                 sFullFileName = (Configuration.AppSettings["DATA_FILE_PATH_" + sXS] ?? "").Trim();
                 if (string.IsNullOrEmpty(sFullFileName))
                 {

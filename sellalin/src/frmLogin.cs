@@ -125,12 +125,9 @@ namespace sellalin
             //saEvtMsg[4] = answer index for question 2
             if (InvokeRequired)
             {
-                dgtShow2FAQns oDgtDelegate = new dgtShow2FAQns(Show2FAQns);
                 // The array is wrapped so Invoke passes it as a single argument and does not
                 // spread its elements as separate parameters.
-                object[] oParams = { saEvtMsg };
-
-                Invoke(oDgtDelegate, oParams);
+                Invoke(new dgtShow2FAQns(Show2FAQns), new object[] { saEvtMsg });
                 return;
             }
 
